@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace STMasterBoxLabelPrint
+{
+    public partial class App : Application
+    {
+    }
+}
