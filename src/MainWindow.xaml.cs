@@ -1164,9 +1164,51 @@ namespace STMasterBoxLabelPrint
             Close();
         }
 
+        /// <summary>
+        /// Lists the Packing3 rows whose Packing3_spare2 is still empty, that is the middle boxes
+        /// not packed into a master box yet.
+        /// </summary>
         private void ViewUnpacked_Click(object sender, RoutedEventArgs e)
         {
+            string connStr = string.Format("server = {0},1433; uid = {1}; pwd = {2}; database = {3}",
+                             dbConf.IP, dbConf.UserID, dbConf.Pwd, "DB_S-Tracker");
+            SqlConnection conn = new SqlConnection(connStr);
+            try
+            {
+                conn.Open();
+            }
+            catch (Exception)
+            {
+                txtNotify.Text = "Failed to open DB!";
+                Logger.Instance.Error("DB connecting error : " + dbConf.IP);
+                return;
+            }
 
+            DataTable unpacked = new DataTable();
+            try
+            {
+                SqlCommand cmd = new SqlCommand("select Packing3_QRCode, Packing3_SKU from Packing3 where Packing3_spare2 is null or Packing3_spare2 = ''", conn);
+                new SqlDataAdapter(cmd).Fill(unpacked);
+            }
+            catch (Exception ex)
+            {
+                txtNotify.Text = "DB Execute error! \r\nPlease check DB Table or fields!";
+                Logger.Instance.Error("DB execute error : " + ex.Message);
+                return;
+            }
+            finally
+            {
+                conn.Close();
+            }
+
+            Window list = new Window();
+            list.Title = "Unpacked Middle Boxes";
+            list.Owner = this;
+            list.Width = 700;
+            list.Height = 400;
+            list.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            list.Content = new DataGrid { ItemsSource = unpacked.DefaultView, IsReadOnly = true };
+            list.Show();
         }
 
         #endregion
