@@ -203,8 +203,8 @@ namespace STMasterBoxLabelPrint
 
             // 1번째 스캔일 경우 처리
             int cntQuavilorLot;
-            // bIs1st is cleared here and is never set back to true in the code shown. The SKU,
-            // model and lot therefore stay fixed from the first accepted scan onward.
+            // bIs1st is cleared once the count and duplicate checks pass, and is never set back to
+            // true. The SKU, model and lot therefore stay fixed from the first accepted scan onward.
             if (bIs1st == true)
             {
                 txtNotify.Text = "";
@@ -213,7 +213,6 @@ namespace STMasterBoxLabelPrint
                 // throws here.
                 Model = SKU.Substring(0, 8);
                 txtSKU.Text = this.SKU;
-                bIs1st = false;
 
                 MakeMasterQuavilorLOT(ref QuavilorLot);
                 cntQuavilorLot = GetCountPacking4_QuavilorLot(QuavilorLot);
@@ -245,6 +244,7 @@ namespace STMasterBoxLabelPrint
                     ResetControls();
                     return;
                 }
+                bIs1st = false;
             }
         
             // SKU 제품이 다른 경우
@@ -272,6 +272,13 @@ namespace STMasterBoxLabelPrint
             {
                 Logger.Instance.Info("This unit box label is already scanned!");
                 BKMessageBox.ShowDialog("This unit box label is already scanned!");
+                return;
+            }
+
+            // After a failed save the five boxes stay listed for Print Manually; a sixth is refused.
+            if (MiddleboxScanList.Count == 5)
+            {
+                BKMessageBox.ShowDialog("Five middle boxes are already scanned! \r\nPlease use Print Manually.");
                 return;
             }
 
@@ -309,8 +316,8 @@ namespace STMasterBoxLabelPrint
         }
 
         /// <summary>
-        /// Returns 0 when no row exists or the connection fails, the stored maximum count when
-        /// found, and -1 on a query error. The caller treats -1 as a DB failure.
+        /// Returns 0 when no row exists, the stored maximum count when found, and -1 when the
+        /// connection or the query fails. The caller treats -1 as a DB failure.
         /// </summary>
         private int GetCountPacking4_QuavilorLot(string quavilorLotInput)
         {
@@ -325,6 +332,7 @@ namespace STMasterBoxLabelPrint
             }
             catch (Exception ex)
             {
+                result = -1;
             }
 
             if (conn.State == ConnectionState.Open)
@@ -353,6 +361,10 @@ namespace STMasterBoxLabelPrint
                 {
                     Logger.Instance.Error("DB execute error : " + ex.Message);
                     result = -1;
+                }
+                finally
+                {
+                    conn.Close();
                 }
             }
 
@@ -469,6 +481,7 @@ namespace STMasterBoxLabelPrint
             catch (Exception e)
             {
                 Logger.Instance.Error("DB execute error : " + e.Message);
+                conn.Close();
                 return false;
             }
 
@@ -615,8 +628,8 @@ namespace STMasterBoxLabelPrint
 
         /// <summary>
         /// Starting from the current serial, this advances PackingCount past lot numbers already in
-        /// Packing4, checking at most two in a row. Returns false if any step moved the serial, or
-        /// if the serial passed the maximum.
+        /// Packing4, checking at most two in a row. Returns false if any step moved the serial, if
+        /// the serial passed the maximum, or if the DB check failed twice.
         /// </summary>
         private bool CheckDuplicateQuavilorLotNo()
         {
@@ -627,8 +640,8 @@ namespace STMasterBoxLabelPrint
                 var query = @"select * from Packing4 where Packing4_QUAVILOR_LOT_Count = @value";
 
                 int found = CheckExistinDB(query, QuavilorLot + PackingCount.ToString("D4"));
-                // A CheckExistinDB result of -1 (DB error) matches neither branch. The loop then
-                // retries the same serial, and if it fails again the check passes.
+                // A CheckExistinDB result of -1 (DB error) retries the same serial once; a second
+                // error fails the check.
                 if (found == 0)
                 {
                     break;
@@ -645,6 +658,11 @@ namespace STMasterBoxLabelPrint
                     Logger.Instance.Info("Quavilor_LOT_Count가 중복되어 Master box serial number 를 증가시킵니다.");
                     i++;
                     continue;
+                }
+                else if (n == 1)
+                {
+                    txtNotify.Text = "Failed to check the master box serial number in DB.\r\nPlease check DB status.";
+                    return false;
                 }
             }
 
@@ -777,6 +795,10 @@ namespace STMasterBoxLabelPrint
                 {
                     errorMsg = "DB Execute error! \r\nPlease check DB Table or fields!";
                     Logger.Instance.Error("DB execute error : " + ex.Message);
+                }
+                finally
+                {
+                    conn.Close();
                 }
             }
 
