@@ -629,7 +629,7 @@ namespace STMasterBoxLabelPrint
         /// <summary>
         /// Starting from the current serial, this advances PackingCount past lot numbers already in
         /// Packing4, checking at most two in a row. Returns false if any step moved the serial, if
-        /// the serial passed the maximum, or if the DB check failed twice.
+        /// the serial passed the maximum, or if the second check hit a DB error.
         /// </summary>
         private bool CheckDuplicateQuavilorLotNo()
         {
@@ -640,8 +640,8 @@ namespace STMasterBoxLabelPrint
                 var query = @"select * from Packing4 where Packing4_QUAVILOR_LOT_Count = @value";
 
                 int found = CheckExistinDB(query, QuavilorLot + PackingCount.ToString("D4"));
-                // A CheckExistinDB result of -1 (DB error) retries the same serial once; a second
-                // error fails the check.
+                // A CheckExistinDB result of -1 (DB error) on the first step retries the same serial;
+                // on the second step it fails the check.
                 if (found == 0)
                 {
                     break;
