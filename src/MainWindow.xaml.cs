@@ -221,7 +221,7 @@ namespace STMasterBoxLabelPrint
                 if (cntQuavilorLot == 0)
                 {
                     PackingCount = MasterboxSNMin;
-                    txtPackingCount.Text = PackingCount.ToString("D" + 4);
+                    txtPackingCount.Text = PackingCount.ToString("D4");
                 }
                 else if (cntQuavilorLot > 0)
                 {
