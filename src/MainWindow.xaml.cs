@@ -50,8 +50,7 @@ namespace STMasterBoxLabelPrint
             if (File.Exists(Environment.CurrentDirectory + "\\installed.set"))
             {
                 InitForm init = new InitForm(this);
-                var b = init.ShowDialog();
-                if (b.GetValueOrDefault() && b == true)
+                if (init.ShowDialog() == true)
                 {
                     File.Delete(Environment.CurrentDirectory + "\\installed.set");
                 }
@@ -169,7 +168,7 @@ namespace STMasterBoxLabelPrint
             }
 
             //empty string return false
-            if ((labelinput).Any(char.IsLower))
+            if (labelinput.Any(char.IsLower))
             {
                 Logger.Instance.Warn("Only uppercase letters are valid!");
                 BKMessageBox.ShowDialog("Only uppercase letters are valid!");
@@ -398,8 +397,7 @@ namespace STMasterBoxLabelPrint
             bool result = false;
 
             CheckPrintedLabelForm check = new CheckPrintedLabelForm(this, MasterQRCode);
-            var b = check.ShowDialog();
-            if (b.GetValueOrDefault() && b == true)
+            if (check.ShowDialog() == true)
             {
                 result = true;
             }
@@ -602,7 +600,7 @@ namespace STMasterBoxLabelPrint
         private void MakeMasterQuavilorLOT(ref string sLOT)
         {
             // A year missing from YoM.def or the default table throws KeyNotFoundException.
-            string yearOfMade = YearOfMade[(DateTime.Now.ToString("yyyy"))];
+            string yearOfMade = YearOfMade[DateTime.Now.ToString("yyyy")];
             // Months 1–12 index the array directly. Index 0 is never used, and 10–12 map to A, B
             // and C.
             string monthOfMade = MonthOfMade[int.Parse(DateTime.Now.ToString("MM"))];
@@ -1011,8 +1009,7 @@ namespace STMasterBoxLabelPrint
         {
             using (StreamWriter sw = new StreamWriter(file, false))
             {
-                var inst = string.Format("MasterBoxSN={0}", sn.ToString());
-                sw.WriteLine(inst);
+                sw.WriteLine(string.Format("MasterBoxSN={0}", sn.ToString()));
             }
         }
 
