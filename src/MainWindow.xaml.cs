@@ -178,9 +178,9 @@ namespace STMasterBoxLabelPrint
 
             string SKU = "";
             string errMsg = "";
-            string msterQuavilorLotNo = "";
+            string masterQuavilorLotNo = "";
             // The label text must match Packing3_QRCode exactly, or the lookup fails.
-            if (GetPacking3Data(txtLabelScan.Text, ref SKU, ref msterQuavilorLotNo, ref errMsg) == false)
+            if (GetPacking3Data(txtLabelScan.Text, ref SKU, ref masterQuavilorLotNo, ref errMsg) == false)
             {
                 txtNotify.Text = errMsg;
                 return;
@@ -194,7 +194,7 @@ namespace STMasterBoxLabelPrint
 
             // Packing3_spare2 holds the master lot number written by InsertLabelToDB. Any
             // non-empty value means the middle box already belongs to a master box.
-            if (msterQuavilorLotNo != "")
+            if (masterQuavilorLotNo != "")
             {
                 BKMessageBox.ShowDialog("This middle box is already packed!");
                 return;
@@ -581,16 +581,16 @@ namespace STMasterBoxLabelPrint
         /// </summary>
         private void MakeQRCode()
         {
-            string stemp = "";
+            string unitboxSNs = "";
             foreach (string s in UnitboxSNList)
             {
-                stemp += s + ",";
+                unitboxSNs += s + ",";
             }
 
             // Drops the trailing comma left by the loop. With no serials, the code ends with an
             // empty last field.
-            stemp = stemp.TrimEnd(new char[] { ',' });
-            MasterQRCode = string.Format("{0},{1},{2},{3}", SKU, QuavilorLOTNo, UnitboxSNList.Count.ToString("D3"), stemp);
+            unitboxSNs = unitboxSNs.TrimEnd(new char[] { ',' });
+            MasterQRCode = string.Format("{0},{1},{2},{3}", SKU, QuavilorLOTNo, UnitboxSNList.Count.ToString("D3"), unitboxSNs);
         }
 
         /// <summary>
@@ -637,8 +637,8 @@ namespace STMasterBoxLabelPrint
             {
                 var query = @"select * from Packing4 where Packing4_QUAVILOR_LOT_Count = @value";
 
-                int found = CheckExistinDB(query, QuavilorLot + PackingCount.ToString("D4"));
-                // A CheckExistinDB result of -1 (DB error) on the first step retries the same serial;
+                int found = CheckExistInDB(query, QuavilorLot + PackingCount.ToString("D4"));
+                // A CheckExistInDB result of -1 (DB error) on the first step retries the same serial;
                 // on the second step it fails the check.
                 if (found == 0)
                 {
@@ -684,7 +684,7 @@ namespace STMasterBoxLabelPrint
         /// <param name="query"></param>
         /// <param name="value"></param>
         /// <returns></returns>
-        private int CheckExistinDB(string query, string value)
+        private int CheckExistInDB(string query, string value)
         {
             int errCode = 0;
 
@@ -741,7 +741,7 @@ namespace STMasterBoxLabelPrint
         /// Returns true only when a Packing3 row matches the scanned text. On false, errorMsg says
         /// whether the open, the query or the match failed.
         /// </summary>
-        private bool GetPacking3Data(string DataMatrix, ref string SKU, ref string msterQuavilorLotNo, ref string errorMsg)
+        private bool GetPacking3Data(string DataMatrix, ref string SKU, ref string masterQuavilorLotNo, ref string errorMsg)
         {
             bool result = false;
 
@@ -778,7 +778,7 @@ namespace STMasterBoxLabelPrint
                             // gives "", which the caller treats as not yet packed.
                             if (reader["Packing3_spare2"] != null)
                             {
-                                msterQuavilorLotNo = reader["Packing3_spare2"].ToString().Trim();
+                                masterQuavilorLotNo = reader["Packing3_spare2"].ToString().Trim();
                             }
 
                             result = true;
@@ -955,8 +955,8 @@ namespace STMasterBoxLabelPrint
                 {
                     while ((sRead = sr.ReadLine()) != null)
                     {
-                        string[] str1 = sRead.Split(new char[] { ',' });
-                        YearOfMade.Add(str1[0], str1[1]);
+                        string[] items = sRead.Split(new char[] { ',' });
+                        YearOfMade.Add(items[0], items[1]);
                     }
                 }
             }
